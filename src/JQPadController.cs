@@ -140,10 +140,10 @@ public sealed class JQPadController : PartModule
     [KSPEvent(guiActive = true, guiActiveEditor = true, guiName = "全部避让")]
     public void Clear() { for (int i = 0; i < 3; i++) if ((clearOnStage & (1 << i)) != 0) Move(i, true); }
 
-    [KSPAction("平台 A")] public void ActionA(KSPActionParam x) { SwitchA(); }
-    [KSPAction("平台 B")] public void ActionB(KSPActionParam x) { SwitchB(); }
-    [KSPAction("平台 C")] public void ActionC(KSPActionParam x) { SwitchC(); }
-    [KSPAction("全部避让")] public void ClearAction(KSPActionParam x) { Clear(); }
+    [KSPAction("平台 A")] public void ActionA(KSPActionParam param) { SwitchA(); }
+    [KSPAction("平台 B")] public void ActionB(KSPActionParam param) { SwitchB(); }
+    [KSPAction("平台 C")] public void ActionC(KSPActionParam param) { SwitchC(); }
+    [KSPAction("全部避让")] public void ClearAction(KSPActionParam param) { Clear(); }
 
     [KSPField] public string clipA = "";
     [KSPField] public string clipB = "";
